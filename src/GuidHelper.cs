@@ -43,7 +43,7 @@ namespace RegTools
             // All the first segments are reversed
             // 76631E5F-C741-40A4-88B4-D75700CFDB65
             // converted as
-            // F5E13667147C4A04884B7D5700FCBD56
+            // F5E13667147C4A04884B7D7500FCBD56
             string part1 = ReverseString(compressedGuid.Substring(0, 8));
             string part2 = ReverseString(compressedGuid.Substring(8, 4));
             string part3 = ReverseString(compressedGuid.Substring(12, 4));
@@ -73,7 +73,7 @@ namespace RegTools
             // All the first segments are reversed
             // 76631E5F-C741-40A4-88B4-D75700CFDB65
             // converted as
-            // F5E13667147C4A04884B7D5700FCBD56
+            // F5E13667147C4A04884B7D7500FCBD56
             string part1 = ReverseString(raw.Substring(0, 8));
             string part2 = ReverseString(raw.Substring(8, 4));
             string part3 = ReverseString(raw.Substring(12, 4));

@@ -12,11 +12,10 @@ namespace RegTools
         static int Main(string[] args)
         {
             var logger = CreateLogger();
-            // With no arguments the tool logs and exits with 0, not 1.
             if (args.Length == 0)
             {
                 logger.Log("Invalid number of arguments.");
-                return 0;
+                return 1;
             }
 
             int retVal;
