@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Microsoft.Win32;
 using Xunit;
 
@@ -68,8 +69,8 @@ namespace RegTools.Tests
                 log = new StreamReader(stream).ReadToEnd();
             }
             const string timestamp = @"^\d{4}-\d{2}-\d{2}T\d{2}:\d{2}:\d{2} ";
-            Assert.Matches($@"(?m){timestamp}Key deleted HKEY_USERS\\{UserProducts.Replace(@"\", @"\\")}\\{Product}\r?$", log);
-            Assert.Matches($@"(?m){timestamp}Key deleted HKEY_LOCAL_MACHINE\\{MachineProducts.Replace(@"\", @"\\")}\\{Product}\r?$", log);
+            Assert.Matches($@"(?m){timestamp}{Regex.Escape($@"Key deleted HKEY_USERS\{UserProducts}\{Product}")}\r?$", log);
+            Assert.Matches($@"(?m){timestamp}{Regex.Escape($@"Key deleted HKEY_LOCAL_MACHINE\{MachineProducts}\{Product}")}\r?$", log);
         }
 
         [Fact]
