@@ -26,13 +26,13 @@ namespace RegTools
         {
             // The view follows the OS bitness rather than the process bitness, so a 32-bit process
             // on a 64-bit OS still opens the 64-bit view.
-            using var localMachineKey = RegistryKey.OpenBaseKey(RegistryHive.Users, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
+            using var usersKey = RegistryKey.OpenBaseKey(RegistryHive.Users, Environment.Is64BitOperatingSystem ? RegistryView.Registry64 : RegistryView.Registry32);
 
             // Both sid and compressedGuid are used as given, as path segments.
             var usersKeyPath = $@"{sid}\" + HKEY_USERS_PRODUCTS;
             var keyToDelete = @"HKEY_USERS\" + usersKeyPath + @"\" + compressedGuid;
             
-            using (var productKey = localMachineKey.OpenSubKey(usersKeyPath, writable: true))
+            using (var productKey = usersKey.OpenSubKey(usersKeyPath, writable: true))
             {
                 // A missing user hive or Products key counts as a failure, and nothing is deleted.
                 if (productKey == null)
