@@ -16,7 +16,7 @@ namespace RegTools
 
         public void Log(string message)
         {
-            System.Console.WriteLine(message);
+            Console.WriteLine(message);
             // A null path means console only.
             if (_path != null)
             {
